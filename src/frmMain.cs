@@ -11,7 +11,7 @@ namespace ZalriRio
 {
     public partial class frmMain : Form
     {
-        public const string regTxt = "http://store.example/success-vip/reg.txt";
+        public const string regTxt = "/success-vip/reg.txt";
         const int scrollChange = 5;
         const string version = "1.0";
 
@@ -300,7 +300,7 @@ namespace ZalriRio
 
         void CheckUpdates(bool notify = true)
         {
-            string json = Helper.MakeRequest("http://203.0.113.12/database.php?get=store&array=App");
+            string json = Helper.MakeRequest(GetValue("serverUrl") + "/database.php?get=store&array=App");
             var upd = JsonConvert.DeserializeObject<UpdateItem>(json);
 
             if(upd != null)
@@ -417,7 +417,7 @@ namespace ZalriRio
                 {
                     // COMPRAS
                     case AppMenu.Buy:
-                        string json = BuyRegItem.GetRegistration(regTxt);
+                        string json = BuyRegItem.GetRegistration(GetValue("storeUrl") + regTxt);
                         buyItems = JsonConvert.DeserializeObject<BuyRegItem[]>(json);
 
                         if (buyItems != null)
@@ -472,7 +472,7 @@ namespace ZalriRio
             int id = int.Parse(((PictureBox)sender).Name.Replace("pcbAccept", ""));
             BuyRegItem item = shownBuyItems[id];
 
-            wbRequester.Navigate("http://203.0.113.12/success-vip/confirmator.php?uuid=" + item.uuid + "&confirmed=1");
+            wbRequester.Navigate(GetValue("serverUrl") + "/success-vip/confirmator.php?uuid=" + item.uuid + "&confirmed=1");
             wbRequester.DocumentCompleted += wbRequester_BuyPart_DocumentCompleted;
 
             falseHandle = true;
@@ -483,7 +483,7 @@ namespace ZalriRio
             int id = int.Parse(((PictureBox)sender).Name.Replace("pcbDecline", ""));
             BuyRegItem item = shownBuyItems[id];
 
-            wbRequester.Navigate("http://203.0.113.12/success-vip/confirmator.php?uuid=" + item.uuid + "&confirmed=0");
+            wbRequester.Navigate(GetValue("serverUrl") + "/success-vip/confirmator.php?uuid=" + item.uuid + "&confirmed=0");
             wbRequester.DocumentCompleted += wbRequester_BuyPart_DocumentCompleted;
 
             falseHandle = true;

@@ -1,0 +1,8 @@
+namespace ZalriRio
+{
+    public class UpdateItem
+    {
+        public string version;
+        public string link;
+    }
+}
