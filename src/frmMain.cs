@@ -58,7 +58,6 @@ namespace ZalriRio
 
         public frmMain()
         {
-            InitializeComponent();
             bpcomponents = new System.ComponentModel.Container();
 
             // NotifyIcon
@@ -79,6 +78,8 @@ namespace ZalriRio
             notifyIconMain.Icon = Properties.Resources.AppIco;
             notifyIconMain.MouseClick += notifyIconMain_Click;
             notifyIconMain.BalloonTipClicked += notifyIconMain_BallonTipClicked;
+
+            InitializeComponent();
 
             // Window Area
             screenArea = Screen.PrimaryScreen.Bounds;
