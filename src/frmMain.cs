@@ -325,7 +325,7 @@ namespace ZalriRio
             using (WebClient client = new WebClient())
             {
                 client.DownloadFileCompleted += DownloadCompleted;
-                client.DownloadFile(url, Application.StartupPath + "\\update.exe");
+                client.DownloadFileAsync(new Uri(url), Application.StartupPath + "\\update.exe");
             }
         }
 
