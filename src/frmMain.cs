@@ -92,13 +92,13 @@ namespace ZalriRio
         {
             Console.WriteLine("Drawing Buy GUI...");
 
+            DisposeAll();
+
             BuyRegItem[] buyItemsFiltered = buyItems.Where(x => !x.seen).ToArray();
             if (buyItemsFiltered == null || (buyItemsFiltered != null && buyItemsFiltered.Length == 0))
                 return;
 
             shownBuyItems = buyItemsFiltered;
-
-            DisposeAll();
 
             int items = buyItemsFiltered.Length;
 

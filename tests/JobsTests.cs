@@ -128,6 +128,15 @@ namespace ZalriRio.Tests
         }
 
         [Test]
+        public void LastPurchaseSeen_LeavesNoBox()
+        {
+            Start();
+            string registrations = Path.Combine(data, "reg.txt");
+            File.WriteAllText(registrations, File.ReadAllText(registrations).Replace("\"seen\":false", "\"seen\":true"));
+            Wait(() => Boxes().Length == 0);
+        }
+
+        [Test]
         public void Offline_PausesPolling_UntilTheStoreAnswersAgain()
         {
             Start();
