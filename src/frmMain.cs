@@ -115,16 +115,17 @@ namespace ZalriRio
             Controls.Add(buyScroll);
             buyScroll.ValueChanged += buyScroll_ValueChanged;
             if (lastScrollValue != 0)
-                buyScroll.Value = lastScrollValue;
+                buyScroll.Value = Math.Min(lastScrollValue, buyScroll.Maximum);
 
             buyPanel = new Panel()
             {
-                Top = 50,
+                Top = -buyScroll.Value + 50,
                 Left = 0,
                 Width = 465,
                 Height = 150 * items
             };
             Controls.Add(buyPanel);
+            MouseWheel -= frmMain_MouseWheel;
             MouseWheel += frmMain_MouseWheel;
 
             for (int i = 0; i < items; i++)
@@ -165,7 +166,7 @@ namespace ZalriRio
                     Height = 120,
                     Text = "Email: " + item.email + Environment.NewLine +
                             "Item: " + GetVIPName(type) + Environment.NewLine +
-                            "Fecha del pago: " + Helper.UnixTimeStampToDateTime(item.date).ToString("dd/MM/yyyy hh:mm:ss") + Environment.NewLine +
+                            "Fecha del pago: " + Helper.UnixTimeStampToDateTime(item.date).ToString("dd/MM/yyyy HH:mm:ss") + Environment.NewLine +
                             "IP: " + item.ip
                 };
                 buyGroup.Controls.Add(buyInfo);
@@ -463,9 +464,9 @@ namespace ZalriRio
         private void frmMain_MouseWheel(object sender, MouseEventArgs e)
         {
             if (e.Delta < 0 && buyScroll.Value < buyScroll.Maximum)
-                buyScroll.Value += scrollChange;
+                buyScroll.Value = Math.Min(buyScroll.Value + scrollChange, buyScroll.Maximum);
             else if (e.Delta > 0 && buyScroll.Value > 0)
-                buyScroll.Value -= scrollChange;
+                buyScroll.Value = Math.Max(buyScroll.Value - scrollChange, 0);
         }
 
         private void acceptBox_MouseClick(object sender, MouseEventArgs e)

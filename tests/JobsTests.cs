@@ -82,15 +82,29 @@ namespace ZalriRio.Tests
                 "[6] El usuario user6@example.com ha comprado el rango No VIP" }));
             Assert.That(boxes[0].Controls.OfType<Label>().Single().Text, Is.EqualTo(string.Join(Environment.NewLine,
                 "Email: user2@example.com", "Item: VIP+",
-                "Fecha del pago: " + new DateTime(2026, 7, 25, 17, 20, 2, DateTimeKind.Utc).ToLocalTime().ToString("dd/MM/yyyy hh:mm:ss"),
+                "Fecha del pago: " + new DateTime(2026, 7, 25, 17, 20, 2, DateTimeKind.Utc).ToLocalTime().ToString("dd/MM/yyyy HH:mm:ss"),
                 "IP: 192.0.2.2")));
             Assert.That(boxes.SelectMany(b => b.Controls.OfType<PictureBox>()).All(p => p.Image != null));
 
+            // After a redraw by the timer one wheel step moves by 5, and the next redraw keeps the list where it was
+            Wait(() => boxes[0].IsDisposed);
             var scroll = form.Controls.OfType<VScrollBar>().Single();
             Assert.That(scroll.Visible);
             Raise(form, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120));
             Assert.That(scroll.Value, Is.EqualTo(5));
-            Assert.That(boxes[0].Parent.Top, Is.EqualTo(45));
+            Assert.That(Boxes()[0].Parent.Top, Is.EqualTo(45));
+            boxes = Boxes();
+            Wait(() => boxes[0].IsDisposed);
+            Assert.That(Boxes()[0].Parent.Top, Is.EqualTo(45));
+
+            // The wheel stops at either end of a bar dragged near it
+            scroll = form.Controls.OfType<VScrollBar>().Single();
+            scroll.Value = scroll.Maximum - 2;
+            Raise(form, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120));
+            Assert.That(scroll.Value, Is.EqualTo(scroll.Maximum));
+            scroll.Value = 2;
+            Raise(form, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120));
+            Assert.That(scroll.Value, Is.EqualTo(0));
         }
 
         [Test]
