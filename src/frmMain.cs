@@ -302,7 +302,15 @@ namespace ZalriRio
 
         void CheckUpdates(bool notify = true)
         {
-            string json = Helper.MakeRequest(GetValue("serverUrl") + "/database.php?get=store&array=App");
+            string json;
+            try
+            {
+                json = Helper.MakeRequest(GetValue("serverUrl") + "/database.php?get=store&array=App");
+            }
+            catch (WebException)
+            {
+                return;
+            }
             var upd = JsonConvert.DeserializeObject<UpdateItem>(json);
 
             if(upd != null)
@@ -445,14 +453,16 @@ namespace ZalriRio
             }
             catch
             {
+                looper.Stop();
                 if(!Helper.CheckForInternetConnection())
                 {
                     if (MessageBox.Show("Estás sin conexión a internet, por ello se ha deshabilitado la actualización automática para evitar errores, cuando recuperes la conexión automáticamente la aplicación volverá a actualizarse sola.", "Sin conexión a Internet", MessageBoxButtons.OK, MessageBoxIcon.Asterisk) == System.Windows.Forms.DialogResult.OK)
                         offlineMode = true;
-                    else
-                        if (MessageBox.Show("Ha ocurrido una excepción, esto puede significar varias cosas, una de ellas es que quizás esta aplicación está anticuada, ¿desea comprobar si hay nuevas actualizaciones?", "Una excepción ha ocurrido", MessageBoxButtons.YesNo, MessageBoxIcon.Hand) == System.Windows.Forms.DialogResult.Yes)
-                            CheckUpdates();
                 }
+                else
+                    if (MessageBox.Show("Ha ocurrido una excepción, esto puede significar varias cosas, una de ellas es que quizás esta aplicación está anticuada, ¿desea comprobar si hay nuevas actualizaciones?", "Una excepción ha ocurrido", MessageBoxButtons.YesNo, MessageBoxIcon.Hand) == System.Windows.Forms.DialogResult.Yes)
+                        CheckUpdates();
+                looper.Start();
             }
         }
 

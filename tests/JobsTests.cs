@@ -1,5 +1,6 @@
 using NUnit.Framework;
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
@@ -153,8 +154,12 @@ namespace ZalriRio.Tests
         [Test]
         public void Offline_PausesPolling_UntilTheStoreAnswersAgain()
         {
-            Start();
-            Assert.That(Answer(DialogResult.OK, () => { store.Kill(); store.WaitForExit(); }), Is.EqualTo("Sin conexión a Internet"));
+            store.Kill();
+            store.WaitForExit();
+            form = new frmMain();
+            // Started offline: one message, however long it stays open, and the window still opens
+            Assert.That(Answer(DialogResult.OK, form.Show, 6000), Is.EqualTo("Sin conexión a Internet"));
+            Assert.That(form.Visible);
             WriteRegistrations(Purchase(7, 6, false));
             Thread.Sleep(5500);
             Application.DoEvents();
@@ -298,25 +303,30 @@ namespace ZalriRio.Tests
             return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
         }
 
-        // Answers the message box that action opens by clicking its button as a user would; gives back its title
-        static string Answer(DialogResult button, Action action)
+        // Answers each message box that action opens, once it has been open for wait ms, by clicking its button
+        // as a user would; gives back their titles
+        static string Answer(DialogResult button, Action action, int wait = 0)
         {
-            string title = null;
+            var titles = new List<string>();
+            var shown = DateTime.MaxValue;
             var timer = new Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
             {
-                var box = MessageBox();
+                var box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.DialogResult == DialogResult.None);
                 if (box == null)
                     return;
-                timer.Stop();
-                title = box.Text;
+                if (shown == DateTime.MaxValue)
+                    shown = DateTime.Now;
+                if (DateTime.Now < shown.AddMilliseconds(wait))
+                    return;
+                titles.Add(box.Text);
                 box.Controls.OfType<Button>().Single(b => b.Text == button.ToString()).PerformClick();
             };
             timer.Start();
             action();
-            Wait(() => title != null);
+            Wait(() => titles.Count > 0 && MessageBox() == null, 12 + wait / 1000);
             timer.Dispose();
-            return title;
+            return string.Join(" | ", titles);
         }
 
         static void Wait(Func<bool> done, int seconds = 12)
