@@ -340,6 +340,9 @@ namespace ZalriRio
 
         void DownloadCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+                return;
+
             Process.Start(Application.StartupPath + "\\update.exe");
             closeMenu = true;
             Close();
