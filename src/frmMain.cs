@@ -488,6 +488,7 @@ namespace ZalriRio
             BuyRegItem item = shownBuyItems[id];
 
             wbRequester.Navigate(GetValue("serverUrl") + "/success-vip/confirmator.php?uuid=" + item.uuid + "&confirmed=1");
+            wbRequester.DocumentCompleted -= wbRequester_BuyPart_DocumentCompleted;
             wbRequester.DocumentCompleted += wbRequester_BuyPart_DocumentCompleted;
 
             falseHandle = true;
@@ -499,6 +500,7 @@ namespace ZalriRio
             BuyRegItem item = shownBuyItems[id];
 
             wbRequester.Navigate(GetValue("serverUrl") + "/success-vip/confirmator.php?uuid=" + item.uuid + "&confirmed=0");
+            wbRequester.DocumentCompleted -= wbRequester_BuyPart_DocumentCompleted;
             wbRequester.DocumentCompleted += wbRequester_BuyPart_DocumentCompleted;
 
             falseHandle = true;
