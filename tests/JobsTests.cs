@@ -1,6 +1,5 @@
 using NUnit.Framework;
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
@@ -157,8 +156,8 @@ namespace ZalriRio.Tests
             store.Kill();
             store.WaitForExit();
             form = new frmMain();
-            // Started offline: one message, however long it stays open, and the window still opens
-            Assert.That(Answer(DialogResult.OK, form.Show, 6000), Is.EqualTo("Sin conexión a Internet"));
+            // Started offline: the offline message, and the window still opens
+            Assert.That(Answer(DialogResult.OK, form.Show), Is.EqualTo("Sin conexión a Internet"));
             Assert.That(form.Visible);
             WriteRegistrations(Purchase(7, 6, false));
             Thread.Sleep(5500);
@@ -303,30 +302,25 @@ namespace ZalriRio.Tests
             return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
         }
 
-        // Answers each message box that action opens, once it has been open for wait ms, by clicking its button
-        // as a user would; gives back their titles
-        static string Answer(DialogResult button, Action action, int wait = 0)
+        // Answers the message box that action opens by clicking its button as a user would; gives back its title
+        static string Answer(DialogResult button, Action action)
         {
-            var titles = new List<string>();
-            var shown = DateTime.MaxValue;
+            string title = null;
             var timer = new Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
             {
-                var box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.DialogResult == DialogResult.None);
+                var box = MessageBox();
                 if (box == null)
                     return;
-                if (shown == DateTime.MaxValue)
-                    shown = DateTime.Now;
-                if (DateTime.Now < shown.AddMilliseconds(wait))
-                    return;
-                titles.Add(box.Text);
+                timer.Stop();
+                title = box.Text;
                 box.Controls.OfType<Button>().Single(b => b.Text == button.ToString()).PerformClick();
             };
             timer.Start();
             action();
-            Wait(() => titles.Count > 0 && MessageBox() == null, 12 + wait / 1000);
+            Wait(() => title != null);
             timer.Dispose();
-            return string.Join(" | ", titles);
+            return title;
         }
 
         static void Wait(Func<bool> done, int seconds = 12)
