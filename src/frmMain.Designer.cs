@@ -34,7 +34,7 @@ namespace ZalriRio
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmMain));
             this.msMain = new System.Windows.Forms.MenuStrip();
-            this.holaToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.administracionToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.comprasToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.ticketsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.opcionesToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -50,7 +50,7 @@ namespace ZalriRio
             // msMain
             // 
             this.msMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.holaToolStripMenuItem,
+            this.administracionToolStripMenuItem,
             this.opcionesToolStripMenuItem,
             this.ayudaToolStripMenuItem});
             this.msMain.Location = new System.Drawing.Point(0, 0);
@@ -59,14 +59,14 @@ namespace ZalriRio
             this.msMain.TabIndex = 0;
             this.msMain.Text = "menuStrip1";
             // 
-            // holaToolStripMenuItem
+            // administracionToolStripMenuItem
             // 
-            this.holaToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.administracionToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.comprasToolStripMenuItem,
             this.ticketsToolStripMenuItem});
-            this.holaToolStripMenuItem.Name = "holaToolStripMenuItem";
-            this.holaToolStripMenuItem.Size = new System.Drawing.Size(100, 20);
-            this.holaToolStripMenuItem.Text = "Administración";
+            this.administracionToolStripMenuItem.Name = "administracionToolStripMenuItem";
+            this.administracionToolStripMenuItem.Size = new System.Drawing.Size(100, 20);
+            this.administracionToolStripMenuItem.Text = "Administración";
             // 
             // comprasToolStripMenuItem
             // 
@@ -159,7 +159,7 @@ namespace ZalriRio
         #endregion
 
         private MenuStrip msMain;
-        private ToolStripMenuItem holaToolStripMenuItem;
+        private ToolStripMenuItem administracionToolStripMenuItem;
         private ToolStripMenuItem opcionesToolStripMenuItem;
         private ToolStripMenuItem ayudaToolStripMenuItem;
         private ToolStripMenuItem optionsMenuItem1;
