@@ -62,16 +62,16 @@ namespace ZalriRio
 
             // NotifyIcon
             ContextMenu notifyContext = new ContextMenu();
-            MenuItem notifyMenu1 = new MenuItem();
-            notifyMenu1.Index = 1;
-            notifyMenu1.Text = "Mostrar";
-            notifyMenu1.Click += showMenu_Click;
-            MenuItem notifyMenu2 = new MenuItem();
-            notifyMenu2.Index = 3;
-            notifyMenu2.Text = "Salir";
-            notifyMenu2.Click += exitMenu_Click;
+            MenuItem showMenu = new MenuItem();
+            showMenu.Index = 1;
+            showMenu.Text = "Mostrar";
+            showMenu.Click += showMenu_Click;
+            MenuItem exitMenu = new MenuItem();
+            exitMenu.Index = 3;
+            exitMenu.Text = "Salir";
+            exitMenu.Click += exitMenu_Click;
 
-            notifyContext.MenuItems.AddRange(new MenuItem[] { notifyMenu1, notifyMenu2 });
+            notifyContext.MenuItems.AddRange(new MenuItem[] { showMenu, exitMenu });
 
             notifyIconMain = new NotifyIcon(bpcomponents);
             notifyIconMain.ContextMenu = notifyContext;
