@@ -95,7 +95,7 @@ namespace ZalriRio
             DisposeAll();
 
             BuyRegItem[] buyItemsFiltered = buyItems.Where(x => !x.seen).ToArray();
-            if (buyItemsFiltered == null || (buyItemsFiltered != null && buyItemsFiltered.Length == 0))
+            if (buyItemsFiltered == null || buyItemsFiltered.Length == 0)
                 return;
 
             shownBuyItems = buyItemsFiltered;
